@@ -21,7 +21,7 @@ namespace Selrelia.KeyAlgo
 		/// </summary>
 		public static void CreateTrialKey()
 		{
-			string file = Directory.GetCurrentDirectory() + @"\GeneratePropertyClass.CreateField.lic";
+			string file = Path.Combine(Directory.GetCurrentDirectory(), "GeneratePropertyClass.CreateField.lic");
 			
 			DateTime now = DateTime.Now;
 			
@@ -102,7 +102,7 @@ namespace Selrelia.KeyAlgo
 		/// <param name="key"></param>
 		public static void CreateFullKey(string key)
 		{
-			string file = Directory.GetCurrentDirectory() + @"\GeneratePropertyClass.CreateField.lic";
+			string file = Path.Combine(Directory.GetCurrentDirectory(), "GeneratePropertyClass.CreateField.lic");
 			// open lic-file in write mode
 			Stream sw = new FileStream(file,FileMode.Create);
 			StreamWriter w = new StreamWriter(sw);
