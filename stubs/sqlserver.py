@@ -10,7 +10,7 @@ lock = threading.Lock()
 
 
 def text(s, size=1):  # B_VARCHAR (size 1) or US_VARCHAR (size 2): length in characters, then UTF-16LE
-    return (len(s)).to_bytes(size, 'little') + s.encode('utf-16-le')
+    return len(s).to_bytes(size, 'little') + s.encode('utf-16-le')
 
 
 def done(status, count=0):
@@ -82,7 +82,7 @@ class Session(socketserver.BaseRequestHandler):
     def handle(self):
         try:
             while True:
-                kind, message, status = None, b'', 0
+                message, status = b'', 0
                 while not status & 1:
                     kind, status, length = struct.unpack('>BBH', self.read(4))
                     self.read(4)
