@@ -41,13 +41,13 @@ public class KeyAlgoTests
     [Fact]
     public void IsKeyValidChecksLoginDateAndKey()
     {
-        DateTime date = new DateTime(2024, 3, 4);
-        Assert.True(keyAlgo.IsKeyValid("ann:3.4.2024:" + keyAlgo.CreateKey("ann", date)));
-        Assert.False(keyAlgo.IsKeyValid("ann:3.5.2024:" + keyAlgo.CreateKey("ann", date)));
-        Assert.False(keyAlgo.IsKeyValid("bob:3.4.2024:" + keyAlgo.CreateKey("ann", date)));
-        Assert.False(keyAlgo.IsKeyValid("ann:3.4.2024" + keyAlgo.CreateKey("ann", date)));
-        Assert.False(keyAlgo.IsKeyValid(":3.4.2024:" + keyAlgo.CreateKey("ann", date)));
-        Assert.False(keyAlgo.IsKeyValid("ann:31.31.2024:" + keyAlgo.CreateKey("ann", date)));
+        string key = keyAlgo.CreateKey("ann", new DateTime(2024, 3, 4));
+        Assert.True(keyAlgo.IsKeyValid("ann:3.4.2024:" + key));
+        Assert.False(keyAlgo.IsKeyValid("ann:3.5.2024:" + key));
+        Assert.False(keyAlgo.IsKeyValid("bob:3.4.2024:" + key));
+        Assert.False(keyAlgo.IsKeyValid("ann:3.4.2024" + key));
+        Assert.False(keyAlgo.IsKeyValid(":3.4.2024:" + key));
+        Assert.False(keyAlgo.IsKeyValid("ann:31.31.2024:" + key));
     }
 
     [SqlCommandMethod(CommandType.StoredProcedure, "GetItems")]
