@@ -34,8 +34,7 @@ namespace cl
                         switch (((PropertyInfo)m).PropertyType.ToString())
                         {
                             case "System.Single":
-                                float flt;
-                                flt = 0;
+                                float flt = 0;
                                 if (!String.IsNullOrEmpty(reader[m.Name].ToString())) flt = float.Parse(reader[m.Name].ToString());
                                 objType.GetProperty(m.Name).SetValue(obj, flt, null);
                                 break;
@@ -80,8 +79,7 @@ namespace cl
                         switch (((PropertyInfo)m).PropertyType.ToString())
                         {
                             case "System.Single":
-                                float flt;
-                                flt = 0;
+                                float flt = 0;
                                 if (!String.IsNullOrEmpty(reader[m.Name].ToString())) flt = float.Parse(reader[m.Name].ToString());
                                 objType.GetProperty(m.Name).SetValue(obj, flt, null);
                                 break;
