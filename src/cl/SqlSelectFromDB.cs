@@ -21,8 +21,8 @@ namespace cl
 
             while (reader.Read())
             {
-                MemberInfo[] m_info = objType.GetProperties();
-                foreach (MemberInfo m in m_info)
+                PropertyInfo[] m_info = objType.GetProperties();
+                foreach (PropertyInfo m in m_info)
                 {
                     SqlSelectAttribute sqlSelect = new SqlSelectAttribute(true);
 
@@ -31,7 +31,7 @@ namespace cl
                     if (sqlSelect.Select == true)
                     {
                         object value = reader[m.Name];
-                        switch (((PropertyInfo)m).PropertyType.ToString())
+                        switch (m.PropertyType.ToString())
                         {
                             case "System.Single":
                                 float flt = 0;
@@ -66,8 +66,8 @@ namespace cl
 
             while (reader.Read())
             {
-                MemberInfo[] m_info = objType.GetProperties();
-                foreach (MemberInfo m in m_info)
+                PropertyInfo[] m_info = objType.GetProperties();
+                foreach (PropertyInfo m in m_info)
                 {
                     SqlSelectAttribute sqlSelect = new SqlSelectAttribute(true);
 
@@ -76,7 +76,7 @@ namespace cl
                     if (sqlSelect.Select == true)
                     {
                         object value = reader[m.Name];
-                        switch (((PropertyInfo)m).PropertyType.ToString())
+                        switch (m.PropertyType.ToString())
                         {
                             case "System.Single":
                                 float flt = 0;
